@@ -1,0 +1,10 @@
+namespace CrowdControl.PubSub.Messages.SourceDetails
+{
+    /// <summary>
+    /// Fixed type string marks effects sourced from the bot.
+    /// </summary>
+    public class CrowdControlBotSourceDetails : SourceDetails
+    {
+        public string type { get; } = "crowd-control-bot";
+    }
+}

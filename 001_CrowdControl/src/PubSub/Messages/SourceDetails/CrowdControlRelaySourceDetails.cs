@@ -1,0 +1,10 @@
+namespace CrowdControl.PubSub.Messages.SourceDetails
+{
+    /// <summary>
+    /// Fixed type string marks effects sourced from the relay.
+    /// </summary>
+    public class CrowdControlRelaySourceDetails : SourceDetails
+    {
+        public string type { get; } = "crowd-control-relay";
+    }
+}

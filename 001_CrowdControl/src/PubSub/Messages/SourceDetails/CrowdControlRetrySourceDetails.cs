@@ -1,0 +1,10 @@
+namespace CrowdControl.PubSub.Messages.SourceDetails
+{
+    /// <summary>
+    /// Fixed type string marks effects that come from a retry.
+    /// </summary>
+    public class CrowdControlRetrySourceDetails : SourceDetails
+    {
+        public string type { get; } = "crowd-control-retry";
+    }
+}

@@ -1,0 +1,10 @@
+namespace CrowdControl.PubSub.Messages.SourceDetails
+{
+    /// <summary>
+    /// Fixed type string marks effects sent as tests.
+    /// </summary>
+    public class CrowdControlTestSourceDetails : SourceDetails
+    {
+        public string type { get; } = "crowd-control-test";
+    }
+}
