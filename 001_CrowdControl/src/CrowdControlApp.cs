@@ -328,7 +328,7 @@ namespace CrowdControl
 		{
 			if (!connected)
 			{
-				PubSubClient.initSocket();
+				PubSubClient.initSocket(token);
 			}
 			try
 			{

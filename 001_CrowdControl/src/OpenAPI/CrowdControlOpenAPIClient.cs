@@ -23,7 +23,7 @@ namespace CrowdControl.OpenAPI
         /// constructor apply to all requests.
         /// </summary>
         private static readonly HttpClient client;
-        private static readonly string baseUrl = "https://openapi.crowdcontrol.live";
+        private static readonly string baseUrl = Environment.GetEnvironmentVariable("CROWDCONTROL_OPENAPI_URL") ?? "https://openapi.crowdcontrol.live";
         private static readonly JsonSerializerSettings jsonSettings = new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore };
         /// <summary>
         /// Set only through SetToken; endpoint helpers that need it return null, false or nothing

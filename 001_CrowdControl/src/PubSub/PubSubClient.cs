@@ -63,7 +63,7 @@ namespace CrowdControl.PubSub
         
         static PubSubClient()
         {
-            socketAddress = "wss://pubsub.crowdcontrol.live";
+            socketAddress = Environment.GetEnvironmentVariable("CROWDCONTROL_PUBSUB_URL") ?? "wss://pubsub.crowdcontrol.live";
             userAgent = "Obsanix/VNyanPubSubConnector";
 
             tryReconnect = false;
@@ -211,6 +211,7 @@ namespace CrowdControl.PubSub
 
             // The heartbeat is not started here; it waits for a successful subscription result.
             keepalive.Enabled = true;
+            connectCycle.Enabled = true;
 
             PubSubStart?.Invoke();
         }

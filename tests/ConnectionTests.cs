@@ -1,0 +1,52 @@
+using CrowdControl;
+using CrowdControl.PubSub;
+using Xunit;
+
+// J6: connection status, reconnect after a close, ping and pong, failure when nothing listens.
+public class ConnectionTests : StandInTests
+{
+    public ConnectionTests(StandIn server) : base(server)
+    {
+    }
+
+    [Fact]
+    public async Task ReconnectsAndSubscribesAgainAfterAClose()
+    {
+        await server.SignIn();
+        var mark = Events.Mark();
+
+        CrowdControlApp.TestDisconnectPubsub();
+
+        var closed = await Events.WaitFor("connect:Disconnected", mark);
+        await Events.WaitFor("log:Subscription succeeded!", await Events.WaitFor("connect:Connected", closed));
+        Assert.True(CrowdControlApp.IsConnected);
+    }
+
+    [Fact]
+    public async Task PingGetsItsPong()
+    {
+        await server.SignIn();
+
+        PubSubClient.SendPing();
+
+        await Events.WaitFor("log:Got ping response");
+    }
+
+    [Fact]
+    public async Task UnreachableServerGivesDisconnected()
+    {
+        CrowdControlApp.Initialize(StandIn.AppID, StandIn.Secret, new List<string>(), new List<string>());
+        server.Stop();
+        try
+        {
+            CrowdControlApp.RequestAuthorization();
+
+            await Events.WaitFor("connect:Disconnected", await Events.WaitFor("log:PubSub Failure!"));
+            Assert.False(CrowdControlApp.IsConnected);
+        }
+        finally
+        {
+            server.Start();
+        }
+    }
+}
