@@ -23,6 +23,20 @@ public class ConnectionTests : StandInTests
     }
 
     [Fact]
+    public async Task ConnectCycleLeavesOneSubscribedSocket()
+    {
+        await server.SignIn();
+        Events.Reset();
+
+        PubSubClient.reconnectSocket();
+
+        await Events.WaitFor("log:Subscription succeeded!");
+        await Task.Delay(500);
+        Assert.Equal(1, Events.Count("log:Subscription succeeded!"));
+        Assert.Equal("connect:Connected", Events.Last("connect:"));
+    }
+
+    [Fact]
     public async Task PingGetsItsPong()
     {
         await server.SignIn();

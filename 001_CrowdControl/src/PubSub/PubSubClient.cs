@@ -178,7 +178,9 @@ namespace CrowdControl.PubSub
             {
                 Log($"Couldn't close Pubsub socket: {e.Message}");
             }
-            initSocket(token);
+            // A PubSubClose handler may have reconnected already while the socket closed.
+            if (socket.ReadyState != WebSocketState.Open)
+                initSocket(token);
         }
 
         /// <summary>
