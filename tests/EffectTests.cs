@@ -14,14 +14,7 @@ public class EffectTests : StandInTests
 
     private string gameSessionID;
 
-    private async Task StartOwnSession()
-    {
-        await server.SignIn();
-        var mark = Events.Mark();
-        CrowdControlApp.StartSession("VNyanObsanix");
-        await Events.WaitFor("session:Active:", mark);
-        gameSessionID = await server.ActiveSessionID();
-    }
+    private async Task StartOwnSession() => gameSessionID = await server.SignInWithOwnSession();
 
     private async Task<HttpStatusCode> Purchase(string effectID) =>
         (await server.Api(HttpMethod.Post, "effect-request", new { gameSessionID, effectID, quantity = 1 })).status;

@@ -36,12 +36,9 @@ public class MenuTests : StandInTests
     [Fact]
     public async Task WriteToTheRunningSessionsMenuForcesAReload()
     {
-        await server.SignIn();
-        var mark = Events.Mark();
-        CrowdControlApp.StartSession("VNyanObsanix");
-        await Events.WaitFor("session:Active:", mark);
+        await server.SignInWithOwnSession();
         await CrowdControlApp.WriteCustomEffect("OtherPack", "glow", Effect("Glow"));
-        mark = Events.Mark();
+        var mark = Events.Mark();
 
         await CrowdControlApp.WriteCustomEffect("VNyanObsanix", "glow", Effect("Glow"));
 

@@ -88,6 +88,16 @@ public sealed class StandIn : IDisposable
         await Events.WaitFor("session:", await Events.WaitFor("log:Subscription succeeded!"));
     }
 
+    /// <summary>Signs in, starts a session of the app's own pack through StartSession and returns its ID once it is Active.</summary>
+    public async Task<string> SignInWithOwnSession()
+    {
+        await SignIn();
+        var mark = Events.Mark();
+        CrowdControlApp.StartSession("VNyanObsanix");
+        await Events.WaitFor("session:Active:", mark);
+        return await ActiveSessionID();
+    }
+
     /// <summary>Calls an OpenAPI route with the app's token, as another program of the same user would.</summary>
     public async Task<(HttpStatusCode status, JObject body)> Api(HttpMethod method, string path, object body = null)
     {
