@@ -23,6 +23,7 @@ public class CatalogTests : StandInTests
         var packs = await Task.WhenAll(Enumerable.Range(0, 3).Select(_ => CrowdControlApp.GetGamePackInfo("VNyanObsanix")));
         Assert.All(packs, pack => Assert.Equal("VNyan Trails", pack.meta.name));
         Assert.Equal(1, Events.Count("log:OpenAPI Request games/VNyan/packs Success"));
+        Assert.Equal(1, Events.Count("gamelist"));
 
         await CrowdControlApp.GetGamePackInfo("VNyanObsanix");
         Assert.Equal(1, Events.Count("log:OpenAPI Request games/VNyan/packs Success"));
@@ -40,5 +41,8 @@ public class CatalogTests : StandInTests
         Assert.Equal("Spin", (await CrowdControlApp.GetGamePackEffectInfo("OtherPackExtra", "spin")).name);
         Assert.Null(await CrowdControlApp.GetGamePackEffectInfo("VNyanObsanix", "spin"));
         Assert.Null(await CrowdControlApp.GetGamePackEffectInfo("NoSuchPack", "trail_on"));
+        Assert.Equal(1, Events.Count("pack:VNyanObsanix"));
+        Assert.Equal(1, Events.Count("pack:OtherPackExtra"));
+        Assert.Equal(3, Events.Count("pack:"));
     }
 }

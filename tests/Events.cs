@@ -26,6 +26,8 @@ public static class Events
         CrowdControlApp.EffectFailed += p => Add("EffectFailed", p);
         CrowdControlApp.TimedEffectUpdated += p => Add("TimedEffectUpdated", p);
         CrowdControlApp.MenuLoadedFromServer += menu => { Menu = menu; Add("menu"); };
+        CrowdControlApp.GameListLoadedFromServer += () => Add("gamelist");
+        CrowdControlApp.GamePackLoadedFromServer += gamePackID => Add($"pack:{gamePackID}");
     }
 
     private static void Add(string line, object payload = null)

@@ -17,6 +17,13 @@ public class SessionTests : StandInTests
         return gameSessionID;
     }
 
+    private static async Task Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
     [Fact]
     public async Task SessionStatusFollowsTheServersMessages()
     {
@@ -63,10 +70,12 @@ public class SessionTests : StandInTests
         Assert.Equal(external, await server.ActiveSessionID());
 
         await StartOnServer("VNyanObsanix");
+        await Until(() => CrowdControlApp.ActiveGamePack?.meta.name == "VNyan Trails");
         var mark = Events.Mark();
         CrowdControlApp.StopSession();
 
         await Events.WaitFor("session:None:", mark);
         Assert.Null(await server.ActiveSessionID());
+        await Until(() => CrowdControlApp.ActiveGamePack == null);
     }
 }

@@ -448,13 +448,17 @@ namespace CrowdControl
 			}
 			gamesLoading = false;
 			gamesLoaded = true;
+			GameListLoadedFromServer?.Invoke();
 		}
 
 		public static async Task loadGamePacks(string gameID)
 		{
 			var result = await GetGamePacks(gameID);
 			foreach (var pack in result)
+			{
 				gamePackList[pack.gamePackID] = pack;
+				GamePackLoadedFromServer?.Invoke(pack.gamePackID);
+			}
 		}
 
 		/// <summary>
@@ -566,6 +570,10 @@ namespace CrowdControl
 			{
 				SessionStatusChanged.Invoke(SessionStatusType.None, "");
 			}
+			// A later check may have replaced the session while the catalog was read.
+			var pack = session == null ? null : await GetGamePackInfo(session.gamePackID);
+			if (session == gameSession)
+				gamePack = pack;
 		}
 
 		/// <summary>
