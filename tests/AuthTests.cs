@@ -79,6 +79,19 @@ public class AuthTests : StandInTests
     }
 
     [Fact]
+    public async Task WrongSecretFailsTheCodeExchange()
+    {
+        CrowdControlApp.Initialize(StandIn.AppID, "wrong-secret", new List<string>(), packs);
+        CrowdControlApp.RequestAuthorization();
+        await Events.WaitFor("url:");
+
+        await server.Http.GetStringAsync(Events.Last("url:").Substring(4));
+
+        await Events.WaitFor("auth:Unauthorized", await Events.WaitFor("AuthFailed"));
+        Assert.Null(CrowdControlApp.Token);
+    }
+
+    [Fact]
     public async Task UnknownAppGetsNoUrl()
     {
         CrowdControlApp.Initialize("no-such-app", "x", new List<string>(), packs);

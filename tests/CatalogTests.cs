@@ -33,6 +33,32 @@ public class CatalogTests : StandInTests
         Assert.Equal(2, Events.Count("log:OpenAPI Request games Success"));
     }
 
+    private async Task FailsWhileTheServerIsDown(Func<Task> lookup)
+    {
+        server.Stop();
+        try
+        {
+            await Assert.ThrowsAnyAsync<Exception>(lookup);
+        }
+        finally
+        {
+            server.Start();
+        }
+    }
+
+    [Fact]
+    public async Task LookupsWorkAgainAfterAFailedLoad()
+    {
+        await FailsWhileTheServerIsDown(() => CrowdControlApp.GetGamePackInfo("VNyanObsanix"));
+        Assert.Equal("VNyan Trails", (await CrowdControlApp.GetGamePackInfo("VNyanObsanix").WaitAsync(TimeSpan.FromSeconds(10))).meta.name);
+
+        await CrowdControlApp.ClearInfoCache();
+        await CrowdControlApp.GetGameInfo("VNyan");
+        await FailsWhileTheServerIsDown(() => CrowdControlApp.GetGamePackInfo("VNyanObsanix"));
+        Assert.Equal("VNyan Trails", (await CrowdControlApp.GetGamePackInfo("VNyanObsanix").WaitAsync(TimeSpan.FromSeconds(10))).meta.name);
+        await CrowdControlApp.ClearInfoCache().WaitAsync(TimeSpan.FromSeconds(10));
+    }
+
     [Fact]
     public async Task PackEffectInfoFindsEffectsOfKnownPacks()
     {

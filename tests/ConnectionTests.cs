@@ -1,4 +1,6 @@
+using System.Reflection;
 using CrowdControl;
+using CrowdControl.OpenAPI;
 using CrowdControl.PubSub;
 using Xunit;
 
@@ -20,6 +22,31 @@ public class ConnectionTests : StandInTests
         var closed = await Events.WaitFor("connect:Disconnected", mark);
         await Events.WaitFor("log:Subscription succeeded!", await Events.WaitFor("connect:Connected", closed));
         Assert.True(CrowdControlApp.IsConnected);
+    }
+
+    [Fact]
+    public async Task StartsAndReconnectsWithNoStatusHandlers()
+    {
+        var fields = new[] { "ConnectStatusChanged", "SessionStatusChanged" }.Select(name => typeof(CrowdControlApp).GetField(name, BindingFlags.NonPublic | BindingFlags.Static)).ToArray();
+        var handlers = fields.Select(field => field.GetValue(null)).ToArray();
+        try
+        {
+            foreach (var field in fields)
+                field.SetValue(null, null);
+            var stored = await CrowdControlOpenAPIClient.ExtendToken(new CrowdControlToken(await server.IssueToken()).jti);
+
+            CrowdControlApp.Initialize(StandIn.AppID, StandIn.Secret, new List<string>(), new List<string>(), stored);
+            var subscribed = await Events.WaitFor("log:Subscription succeeded!", await Events.WaitFor("AuthSucceeded"));
+            CrowdControlApp.TestDisconnectPubsub();
+
+            await Events.WaitFor("log:Subscription succeeded!", subscribed);
+            Assert.True(CrowdControlApp.IsConnected);
+        }
+        finally
+        {
+            for (int i = 0; i < fields.Length; i++)
+                fields[i].SetValue(null, handlers[i]);
+        }
     }
 
     [Fact]

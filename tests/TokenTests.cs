@@ -24,6 +24,7 @@ public class TokenTests
         Assert.InRange(token.ExpiresIn, 3590, 3600);
         Assert.False(token.IsExpired);
         Assert.Equal(text, token.ToString());
+        Assert.Equal(text, $"{token}");
     }
 
     [Fact]

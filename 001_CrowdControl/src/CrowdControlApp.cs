@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using CrowdControl.OpenAPI;
 using CrowdControl.OpenAPI.Entities;
@@ -22,6 +23,7 @@ namespace CrowdControl
 		private static string appID;
 		private static string appSecret;
 		private static CrowdControlToken token;
+		private static int tokenWatch = 0;
 
 		private static Dictionary<string, GameEntity> gamesList = new Dictionary<string, GameEntity>();
 		private static Dictionary<string, string> gamePackMap = new Dictionary<string, string>();
@@ -192,10 +194,8 @@ namespace CrowdControl
 			packs = newPacks;
 
 			AuthStatusChanged?.Invoke(AuthStatusType.Unauthorized);
-			// ConnectStatusChanged and SessionStatusChanged are invoked without a null check, so
-			// Initialize throws if no handler has been attached to them first.
-			ConnectStatusChanged.Invoke(ConnectStatusType.Disconnected);
-			SessionStatusChanged.Invoke(SessionStatusType.None, "");
+			ConnectStatusChanged?.Invoke(ConnectStatusType.Disconnected);
+			SessionStatusChanged?.Invoke(SessionStatusType.None, "");
 
 			// An empty token skips the check entirely and leaves the app unauthorized. A rejected
 			// token clears auth state inside SetToken.
@@ -210,7 +210,7 @@ namespace CrowdControl
 			StopSession();
 			clearAuthState();
 			PubSubClient.deInitSocket();
-			SessionStatusChanged.Invoke(SessionStatusType.None, "");
+			SessionStatusChanged?.Invoke(SessionStatusType.None, "");
 
 		}
 
@@ -281,10 +281,12 @@ namespace CrowdControl
 		/// <summary>
 		/// Sleeps until ten minutes before expiry, then extends once. For example, ExpiresIn of
 		/// 3600 waits 3000 seconds, rechecks, and the loop exits at about 600. The resulting
-		/// SetToken starts a fresh watcher through verifyToken.
+		/// SetToken starts a fresh watcher through verifyToken, and a newer watcher ends the
+		/// older one.
 		/// </summary>
 		public static async Task watchTokenExpiry()
 		{
+			var watch = Interlocked.Increment(ref tokenWatch);
 
 			// Throws if token is null when called or after a wait, for example after
 			// ClearAuthorization.
@@ -292,6 +294,8 @@ namespace CrowdControl
 			{
 				Log($"CC Token expires in {token.ExpiresIn} seconds, waiting");
 				await Task.Delay(TimeSpan.FromSeconds(token.ExpiresIn - 600));
+				if (watch != tokenWatch)
+					return;
 			}
 
 			Log("CC Token expires soon, refreshing");
@@ -311,7 +315,7 @@ namespace CrowdControl
 				return await extendToken();
 
 			// Fire-and-forget: the task is not awaited, so verification returns immediately. Each
-			// successful verification adds another watcher loop.
+			// successful verification starts a watcher loop that replaces the one before.
 			watchTokenExpiry();
 			return true;
 		}
@@ -321,8 +325,8 @@ namespace CrowdControl
 			PubSubClient.testDisconnect();
 		}
 		/// <summary>
-		/// Opens the socket first if it is not connected. Any exception from requesting the auth
-		/// code is swallowed, so a failure here gives no feedback.
+		/// Opens the socket first if it is not connected. A failure to request the auth code is
+		/// logged and raises AuthFailed.
 		/// </summary>
 		public static void RequestAuthorization(bool qrCode = false)
 		{
@@ -334,9 +338,10 @@ namespace CrowdControl
 			{
 				PubSubClient.RequestAuthCode(appID, scopes, packs, qrCode);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
-
+				Log($"Couldn't request an auth code: {e.Message}");
+				AuthFailed?.Invoke();
 			}
 		}
 
@@ -344,7 +349,7 @@ namespace CrowdControl
 		{
 			StopSession();
 			clearAuthState();
-			SessionStatusChanged.Invoke(SessionStatusType.None, "");
+			SessionStatusChanged?.Invoke(SessionStatusType.None, "");
 		}
 
 		public static void OnAuthCodeReceived(AuthCodePayload payload)
@@ -355,14 +360,14 @@ namespace CrowdControl
 		private static void OnPubSubStart()
 		{
 			connected = true;
-			ConnectStatusChanged.Invoke(ConnectStatusType.Connected);
+			ConnectStatusChanged?.Invoke(ConnectStatusType.Connected);
 		}
 
 		private static void OnPubSubClose(string reason)
 		{
 			connected = false;
-			ConnectStatusChanged.Invoke(ConnectStatusType.Disconnected);
-			SessionStatusChanged.Invoke(SessionStatusType.None, "");
+			ConnectStatusChanged?.Invoke(ConnectStatusType.Disconnected);
+			SessionStatusChanged?.Invoke(SessionStatusType.None, "");
 			// Every close triggers a reconnect. A failure only reports Disconnected and does not
 			// reconnect.
 			PubSubClient.reconnectSocket();
@@ -380,8 +385,8 @@ namespace CrowdControl
 		{
 			Log("PubSub Failure!");
 			connected = false;
-			ConnectStatusChanged.Invoke(ConnectStatusType.Disconnected);
-			SessionStatusChanged.Invoke(SessionStatusType.None, "");
+			ConnectStatusChanged?.Invoke(ConnectStatusType.Disconnected);
+			SessionStatusChanged?.Invoke(SessionStatusType.None, "");
 		}
 
 		public static async void OnAuthCodeSucceeded(string code)
@@ -390,9 +395,18 @@ namespace CrowdControl
 			// Request token
 			var newTokenString = await CrowdControlOpenAPIClient.GetTokenForAuthCode(appID, code, appSecret);
 
-			// Throws if the code exchange returns an unusable string. As an async void handler,
-			// that exception is not observed by any caller.
-			var newToken = new CrowdControlToken(newTokenString);
+			// An unusable string from the code exchange counts as auth failure.
+			CrowdControlToken newToken;
+			try
+			{
+				newToken = new CrowdControlToken(newTokenString);
+			}
+			catch (Exception)
+			{
+				AuthFailed?.Invoke();
+				clearAuthState();
+				return;
+			}
 
 			Log("Automatically extending the initial token");
 			// The freshly issued token is extended immediately, and only the extended token is
@@ -439,14 +453,20 @@ namespace CrowdControl
 		public static async Task loadGameList()
 		{
 			gamesLoading = true;
-			var result = await GetGames();
-			foreach (var game in result)
+			try
 			{
-				gamesList[game.gameID] = game;
-				foreach (var pack in game.packs)
-					gamePackMap[pack] = game.gameID;
+				var result = await GetGames();
+				foreach (var game in result)
+				{
+					gamesList[game.gameID] = game;
+					foreach (var pack in game.packs)
+						gamePackMap[pack] = game.gameID;
+				}
 			}
-			gamesLoading = false;
+			finally
+			{
+				gamesLoading = false;
+			}
 			gamesLoaded = true;
 			GameListLoadedFromServer?.Invoke();
 		}
@@ -480,13 +500,13 @@ namespace CrowdControl
 		{
 
 			// The first caller loads the list. Callers arriving during that load poll every 100 ms
-			// until gamesLoaded is set.
+			// until it ends; if it failed, they find no pack.
 			while (!gamesLoaded && !gamesLoading)
 			{
 				await loadGameList();
 			}
 
-			while (!gamesLoaded)
+			while (gamesLoading)
 			{
 				await Task.Delay(100);
 			}
@@ -505,11 +525,16 @@ namespace CrowdControl
 			if (gamePackList.ContainsKey(gamePackID))
 				return gamePackList[gamePackID];
 
-			// If loadGamePacks throws, the game stays in loadingPacks. Waiters for that game then
-			// spin forever, as does ClearInfoCache.
+			// The game leaves loadingPacks even when loadGamePacks throws.
 			loadingPacks.Add(gameID);
-			await loadGamePacks(gameID);
-			loadingPacks.Remove(gameID);
+			try
+			{
+				await loadGamePacks(gameID);
+			}
+			finally
+			{
+				loadingPacks.Remove(gameID);
+			}
 
 			if (gamePackList.ContainsKey(gamePackID))
 				return gamePackList[gamePackID];
@@ -568,7 +593,7 @@ namespace CrowdControl
 					SessionStatusChanged?.Invoke(SessionStatusType.External, gameSession.gameSessionID);
 			else
 			{
-				SessionStatusChanged.Invoke(SessionStatusType.None, "");
+				SessionStatusChanged?.Invoke(SessionStatusType.None, "");
 			}
 			// A later check may have replaced the session while the catalog was read.
 			var pack = session == null ? null : await GetGamePackInfo(session.gamePackID);

@@ -26,7 +26,7 @@ namespace CrowdControl
 				throw new ArgumentException("Not a valid CCToken string");
 		}
 
-		public string ToString() => _token;
+		public override string ToString() => _token;
 
 		public bool HasScope(string scope)
 		{

@@ -30,6 +30,11 @@ namespace VNyanSDK
 			if(meshFilter != null)
 				meshFilter.mesh = mesh;
 		}
+		private void OnDestroy()
+		{
+			// The mesh was made at runtime, so the engine frees it only when told to.
+			Destroy(mesh);
+		}
 		private void LateUpdate()
 		{
 			UpdateTrail();

@@ -1,7 +1,7 @@
 // Plain stand-in for the Unity engine, which is not rebuilt: a part of a GameObject.
 namespace UnityEngine
 {
-    public class Component
+    public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
 

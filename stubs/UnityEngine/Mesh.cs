@@ -1,7 +1,7 @@
 // Plain stand-in for the Unity engine, which is not rebuilt: keeps what it is given, so that the host can read it back.
 namespace UnityEngine
 {
-    public class Mesh
+    public class Mesh : Object
     {
         private int[] indices = new int[0];
 

@@ -350,10 +350,9 @@ namespace CrowdControl.OpenAPI
             if (accessToken == null)
                 return false;
 
-            // The result is ignored, so true only means a token was present, not that the refund
-            // succeeded.
+            // A failed request comes back as null.
             var result = await RequestPostAsync<JObject>($"game-session/effect-request/{requestID}/refund", new { }, accessToken );
-            return true;
+            return result != null;
         }
 
         public static async Task<List<GameEntity>> getGames()

@@ -273,20 +273,27 @@ namespace CrowdControl.PubSub
                 return;
             }
             // Each message is parsed on the thread pool, so events can be raised concurrently and
-            // not in arrival order. Handlers must tolerate that.
+            // not in arrival order. Handlers must tolerate that; what fails is logged.
             Task.Run(() =>
             {
-                JObject message = JsonConvert.DeserializeObject<JObject>(e.Data);
-                // Messages with any other domain, and in each domain any unknown type, are
-                // ignored.
-                var domain = message["domain"].ToString();
+                try
+                {
+                    JObject message = JsonConvert.DeserializeObject<JObject>(e.Data);
+                    // Messages with any other domain, and in each domain any unknown type, are
+                    // ignored.
+                    var domain = message["domain"].ToString();
 
-                if (domain == "direct")
-                    OnDirectMessage(message);
-                else if (domain == "prv")
-                    OnPrivateMessage(message);
-                else if (domain == "pub")
-                    OnPublicMessage(message);
+                    if (domain == "direct")
+                        OnDirectMessage(message);
+                    else if (domain == "prv")
+                        OnPrivateMessage(message);
+                    else if (domain == "pub")
+                        OnPublicMessage(message);
+                }
+                catch (Exception ex)
+                {
+                    Log($"Couldn't handle PubSub message: {ex.Message}");
+                }
             });
         }
 

@@ -5,6 +5,6 @@ namespace CrowdControl.PubSub.Messages.SourceDetails
     /// </summary>
     public class CrowdControlBotSourceDetails : SourceDetails
     {
-        public string type { get; } = "crowd-control-bot";
+        public override string type => "crowd-control-bot";
     }
 }

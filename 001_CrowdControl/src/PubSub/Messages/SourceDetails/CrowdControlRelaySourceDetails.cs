@@ -5,6 +5,6 @@ namespace CrowdControl.PubSub.Messages.SourceDetails
     /// </summary>
     public class CrowdControlRelaySourceDetails : SourceDetails
     {
-        public string type { get; } = "crowd-control-relay";
+        public override string type => "crowd-control-relay";
     }
 }

@@ -5,6 +5,6 @@ namespace CrowdControl.PubSub.Messages.SourceDetails
     /// </summary>
     public class CrowdControlRetrySourceDetails : SourceDetails
     {
-        public string type { get; } = "crowd-control-retry";
+        public override string type => "crowd-control-retry";
     }
 }

@@ -5,6 +5,6 @@ namespace CrowdControl.PubSub.Messages.SourceDetails
     /// </summary>
     public class CrowdControlTestSourceDetails : SourceDetails
     {
-        public string type { get; } = "crowd-control-test";
+        public override string type => "crowd-control-test";
     }
 }

@@ -5,6 +5,6 @@ namespace CrowdControl.PubSub.Messages.SourceDetails
     /// </summary>
     public class SourceDetails : ISourceDetails
     {
-        public string type { get; set; }
+        public virtual string type { get; set; }
     }
 }
