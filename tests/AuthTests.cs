@@ -14,7 +14,7 @@ public class AuthTests : StandInTests
     [Fact]
     public async Task StoredTokenIsCheckedHandedOnAndSubscribed()
     {
-        var stored = await CrowdControlOpenAPIClient.ExtendToken(new CrowdControlToken(await server.IssueToken()).jti);
+        var stored = await server.StoredToken();
 
         CrowdControlApp.Initialize(StandIn.AppID, StandIn.Secret, new List<string>(), packs, stored);
 

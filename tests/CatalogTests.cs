@@ -33,29 +33,20 @@ public class CatalogTests : StandInTests
         Assert.Equal(2, Events.Count("log:OpenAPI Request games Success"));
     }
 
-    private async Task FailsWhileTheServerIsDown(Func<Task> lookup)
-    {
-        server.Stop();
-        try
-        {
-            await Assert.ThrowsAnyAsync<Exception>(lookup);
-        }
-        finally
-        {
-            server.Start();
-        }
-    }
-
     [Fact]
     public async Task LookupsWorkAgainAfterAFailedLoad()
     {
-        await FailsWhileTheServerIsDown(() => CrowdControlApp.GetGamePackInfo("VNyanObsanix"));
-        Assert.Equal("VNyan Trails", (await CrowdControlApp.GetGamePackInfo("VNyanObsanix").WaitAsync(TimeSpan.FromSeconds(10))).meta.name);
+        async Task FailThenLoad()
+        {
+            await server.WhileStopped(() => Assert.ThrowsAnyAsync<Exception>(() => CrowdControlApp.GetGamePackInfo("VNyanObsanix")));
+            Assert.Equal("VNyan Trails", (await CrowdControlApp.GetGamePackInfo("VNyanObsanix").WaitAsync(TimeSpan.FromSeconds(10))).meta.name);
+        }
 
+        // First the game list fails, then, with the list loaded, the game's packs.
+        await FailThenLoad();
         await CrowdControlApp.ClearInfoCache();
         await CrowdControlApp.GetGameInfo("VNyan");
-        await FailsWhileTheServerIsDown(() => CrowdControlApp.GetGamePackInfo("VNyanObsanix"));
-        Assert.Equal("VNyan Trails", (await CrowdControlApp.GetGamePackInfo("VNyanObsanix").WaitAsync(TimeSpan.FromSeconds(10))).meta.name);
+        await FailThenLoad();
         await CrowdControlApp.ClearInfoCache().WaitAsync(TimeSpan.FromSeconds(10));
     }
 

@@ -1,6 +1,5 @@
 using System.Reflection;
 using CrowdControl;
-using CrowdControl.OpenAPI;
 using CrowdControl.PubSub;
 using Xunit;
 
@@ -33,7 +32,7 @@ public class ConnectionTests : StandInTests
         {
             foreach (var field in fields)
                 field.SetValue(null, null);
-            var stored = await CrowdControlOpenAPIClient.ExtendToken(new CrowdControlToken(await server.IssueToken()).jti);
+            var stored = await server.StoredToken();
 
             CrowdControlApp.Initialize(StandIn.AppID, StandIn.Secret, new List<string>(), new List<string>(), stored);
             var subscribed = await Events.WaitFor("log:Subscription succeeded!", await Events.WaitFor("AuthSucceeded"));
@@ -77,17 +76,12 @@ public class ConnectionTests : StandInTests
     public async Task UnreachableServerGivesDisconnected()
     {
         CrowdControlApp.Initialize(StandIn.AppID, StandIn.Secret, new List<string>(), new List<string>());
-        server.Stop();
-        try
+        await server.WhileStopped(async () =>
         {
             CrowdControlApp.RequestAuthorization();
 
             await Events.WaitFor("connect:Disconnected", await Events.WaitFor("log:PubSub Failure!"));
             Assert.False(CrowdControlApp.IsConnected);
-        }
-        finally
-        {
-            server.Start();
-        }
+        });
     }
 }

@@ -59,6 +59,20 @@ public sealed class StandIn : IDisposable
 
     public void Dispose() => Stop();
 
+    /// <summary>Runs action while the stand-in is down, and starts it again after.</summary>
+    public async Task WhileStopped(Func<Task> action)
+    {
+        Stop();
+        try
+        {
+            await action();
+        }
+        finally
+        {
+            Start();
+        }
+    }
+
     /// <summary>A 5-minute token from the auth-code exchange, asked for on a socket of the test's own.</summary>
     public async Task<string> IssueToken()
     {
@@ -79,10 +93,13 @@ public sealed class StandIn : IDisposable
         return JObject.Parse(Encoding.UTF8.GetString(buffer, 0, result.Count));
     }
 
+    /// <summary>A one-day token, as a host program stores it.</summary>
+    public async Task<string> StoredToken() => await CrowdControlOpenAPIClient.ExtendToken(new CrowdControlToken(await IssueToken()).jti);
+
     /// <summary>Initializes the app with a stored one-day token and waits for the session check that follows the subscription.</summary>
     public async Task SignIn()
     {
-        var token = await CrowdControlOpenAPIClient.ExtendToken(new CrowdControlToken(await IssueToken()).jti);
+        var token = await StoredToken();
         Events.Reset();
         CrowdControlApp.Initialize(AppID, Secret, new List<string>(), new List<string> { "VNyanObsanix" }, token);
         await Events.WaitFor("session:", await Events.WaitFor("log:Subscription succeeded!"));
