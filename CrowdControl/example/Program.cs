@@ -1,4 +1,4 @@
-// The library as a host program uses it: dotnet run --project 001_CrowdControl/example -- APP_ID SECRET [TOKEN]
+// The library as a host program uses it: dotnet run --project CrowdControl/example -- APP_ID SECRET [TOKEN]
 // Without a token it asks the user to authorize; once authorized it starts a session of the app's pack and
 // answers each effect request with success. Enter ends it.
 using System;
