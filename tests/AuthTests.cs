@@ -2,7 +2,7 @@ using CrowdControl;
 using CrowdControl.OpenAPI;
 using Xunit;
 
-// J2, J3, J5, J12: stored tokens, the auth-code flow, signing out and the user profile.
+// Stored tokens, the auth-code flow, signing out and the user profile.
 public class AuthTests : StandInTests
 {
     public AuthTests(StandIn server) : base(server)

@@ -1,7 +1,7 @@
 using CrowdControl;
 using Xunit;
 
-// J10: games, packs and pack effects, with the cache.
+// Games, packs and pack effects, with the cache.
 public class CatalogTests : StandInTests
 {
     public CatalogTests(StandIn server) : base(server)

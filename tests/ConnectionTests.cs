@@ -3,7 +3,7 @@ using CrowdControl;
 using CrowdControl.PubSub;
 using Xunit;
 
-// J6: connection status, reconnect after a close, ping and pong, failure when nothing listens.
+// Connection status, reconnect after a close, ping and pong, failure when nothing listens.
 public class ConnectionTests : StandInTests
 {
     public ConnectionTests(StandIn server) : base(server)

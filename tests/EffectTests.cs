@@ -5,7 +5,7 @@ using CrowdControl.PubSub;
 using CrowdControl.PubSub.Messages.Payloads;
 using Xunit;
 
-// J9: effect requests, their answers, refunds and menu reports.
+// Effect requests, their answers, refunds and menu reports.
 public class EffectTests : StandInTests
 {
     public EffectTests(StandIn server) : base(server)

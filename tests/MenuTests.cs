@@ -2,7 +2,7 @@ using CrowdControl;
 using CrowdControl.OpenAPI.Entities;
 using Xunit;
 
-// J11: the custom effects menu; every change is read back through MenuLoadedFromServer.
+// The custom effects menu; every change is read back through MenuLoadedFromServer.
 public class MenuTests : StandInTests
 {
     public MenuTests(StandIn server) : base(server)

@@ -1,7 +1,7 @@
 using CrowdControl;
 using Xunit;
 
-// J7, J8: session status from the server's messages; starting and stopping the app's own session.
+// Session status from the server's messages; starting and stopping the app's own session.
 public class SessionTests : StandInTests
 {
     public SessionTests(StandIn server) : base(server)

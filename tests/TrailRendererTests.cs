@@ -2,7 +2,7 @@ using UnityEngine;
 using VNyanSDK;
 using Xunit;
 
-// J13: the trail ribbon, run as the engine runs it: AddComponent, then LateUpdate each frame.
+// The trail ribbon, run as the engine runs it: AddComponent, then LateUpdate each frame.
 public class TrailRendererTests
 {
     private readonly GameObject host = new GameObject();
