@@ -239,8 +239,7 @@ namespace CrowdControl
 
 			// verifyToken may extend the token, which calls SetToken again. The outer call then
 			// proceeds with the newer token already in place.
-			bool tokenVerified = await verifyToken();
-			if (!tokenVerified)
+			if (!await verifyToken())
 			{
 				clearAuthState();
 				AuthFailed?.Invoke();
@@ -274,8 +273,7 @@ namespace CrowdControl
 			Log("Extending CC Token");
 
 			var newToken = await CrowdControlOpenAPIClient.ExtendToken(token.jti);
-			var success = await SetToken(newToken);
-			return success;
+			return await SetToken(newToken);
 		}
 
 		/// <summary>

@@ -21,8 +21,7 @@ namespace CrowdControl
 		public CrowdControlToken(string tokenString)
 		{
 			_token = tokenString;
-			var validToken = parseToken();
-			if (!validToken)
+			if (!parseToken())
 				throw new ArgumentException("Not a valid CCToken string");
 		}
 

@@ -120,8 +120,7 @@ namespace CrowdControl.OpenAPI
             if (response.IsSuccessStatusCode)
             {
                 string responseData = await response.Content.ReadAsStringAsync();
-                var data = JsonConvert.DeserializeObject<T>(responseData);
-                return data;
+                return JsonConvert.DeserializeObject<T>(responseData);
             }
             else
             {
@@ -177,8 +176,7 @@ namespace CrowdControl.OpenAPI
             if (result == null)
                 return null;
 
-            var profile = result["profile"].ToObject<UserEntity>();
-            return profile;
+            return result["profile"].ToObject<UserEntity>();
         }
 
         /// <summary>
@@ -271,8 +269,7 @@ namespace CrowdControl.OpenAPI
             try
             {
                 // Malformed effect entries are logged and give null rather than throwing.
-                Dictionary<string, CustomEffectEntity> customEffects = result["customEffects"].ToObject<Dictionary<string, CustomEffectEntity>>();
-                return customEffects;
+                return result["customEffects"].ToObject<Dictionary<string, CustomEffectEntity>>();
             }
             catch (Exception e)
             {
@@ -362,8 +359,7 @@ namespace CrowdControl.OpenAPI
             if (result == null)
                 return null;
             
-            List<GameEntity> games = result.ToObject<List<GameEntity>>();
-            return games;
+            return result.ToObject<List<GameEntity>>();
         }
 
         public static async Task<List<GamePackEntity>> getGamePacks(string gameID)
@@ -375,8 +371,7 @@ namespace CrowdControl.OpenAPI
             try
             {
                 // Conversion errors are logged and give null, as in getCustomEffects.
-                List<GamePackEntity> gamePacks = result.ToObject<List<GamePackEntity>>();
-                return gamePacks;
+                return result.ToObject<List<GamePackEntity>>();
             }
             catch (Exception e)
             {

@@ -364,10 +364,9 @@ namespace CrowdControl.PubSub
 
         private static void OnSubscriptionResult(SubscriptionResultMessage message)
         {
-            var result = message.payload.success;
             // Any non-empty success list counts as success, even if the failure list also has
             // topics.
-            if (result.Length > 0)
+            if (message.payload.success.Length > 0)
             {
                 Log("Subscription succeeded!");
                 // Pings start only once subscribed, since that is when the connection needs to
